@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Steamworks;
 using UnityEngine;
-using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
