@@ -88,17 +88,16 @@ void PrintWorld()
     Console.WriteLine($"World file {file}, first row: {File.ReadLines(file).First()}");
     foreach (Tilemap map in GameObject.Find("Grid").GetComponentsInChildren<Tilemap>(true))
         Console.WriteLine($"  {map.name}: {map.GetTilesBlock(map.cellBounds).Count(tile => tile != null)} tiles");
-    Console.WriteLine($"Creatures spawned: {Beetles().Length}");
+    Console.WriteLine($"Creatures spawned: {Scenes.Beetles().Length}");
 }
 
 void PrintBeetles()
 {
-    foreach (RhinoBeetle beetle in Beetles().Take(3))
+    RhinoBeetle[] beetles = Scenes.Beetles();
+    for (int i = 0; i < Math.Min(3, beetles.Length); i++)
     {
-        var biomes = Scenes.Get<System.Collections.Generic.List<Tilemap>>(beetle, "biomes");
-        Tilemap biome = biomes[Scenes.Get<int>(beetle, "currentBiomeIndex")];
-        Console.WriteLine($"  beetle {beetle.GetHashCode():x8} in cell {biome.WorldToCell(beetle.transform.position)}, walking {biome.name}");
+        var biomes = Scenes.Get<System.Collections.Generic.List<Tilemap>>(beetles[i], "biomes");
+        Tilemap biome = biomes[Scenes.Get<int>(beetles[i], "currentBiomeIndex")];
+        Console.WriteLine($"  beetle {i + 1} in cell {biome.WorldToCell(beetles[i].transform.position)}, walking {biome.name}");
     }
 }
-
-RhinoBeetle[] Beetles() => SceneManager.GetActiveScene().GetRootGameObjects().Select(g => g.GetComponent<RhinoBeetle>()).Where(b => b != null && b.gameObject.activeSelf).ToArray();

@@ -116,6 +116,10 @@ public static class Scenes
         return beetle;
     }
 
+    // The rhino beetles spawned in the scene, the prefab left out.
+    public static RhinoBeetle[] Beetles() => SceneManager.GetActiveScene().GetRootGameObjects()
+        .Select(g => g.GetComponent<RhinoBeetle>()).Where(b => b != null && b.gameObject.activeSelf).ToArray();
+
     // Blank placeholder tiles, named after their array and index.
     private static TileBase[] Tiles(string name, int count) =>
         Enumerable.Range(0, count).Select(i => (TileBase)new Tile { name = $"{name}[{i}]" }).ToArray();

@@ -162,7 +162,7 @@ public class WorldTests
         SceneManager.LoadScene("Game");
         Play.Frames(1);
         Tilemap[] maps = Scenes.Biomes.Select(name => GameObject.Find(name).GetComponent<Tilemap>()).ToArray();
-        RhinoBeetle[] beetles = Beetles();
+        RhinoBeetle[] beetles = Scenes.Beetles();
         Assert.NotEmpty(beetles);
         foreach (RhinoBeetle beetle in beetles)
         {
@@ -173,11 +173,8 @@ public class WorldTests
 
         SceneManager.LoadScene("Game");
         GameObject.Find("SpawnManager").GetComponent<SpawnManager>().CmdSpawnObjects();
-        Assert.Empty(Beetles());
+        Assert.Empty(Scenes.Beetles());
     }
-
-    private static RhinoBeetle[] Beetles() => SceneManager.GetActiveScene().GetRootGameObjects()
-        .Select(g => g.GetComponent<RhinoBeetle>()).Where(b => b != null && b.gameObject.activeSelf).ToArray();
 }
 
 public class PlayerTests
