@@ -106,13 +106,22 @@ public class LobbyTests
 
 public class WorldTests
 {
-    private static string World(string size, string name, string seed)
+    // The Game scene with its world awake, before its first frame.
+    private static LazyFloodFill NewWorld(string size, string name, string seed)
     {
         Play.Settings(size, name, seed);
         Scenes.Boot();
         SceneManager.LoadScene("Game");
+        return GameObject.Find("World").GetComponent<LazyFloodFill>();
+    }
+
+    private static string WorldFile(string name) => Path.Combine(Application.dataPath, "Worlds", name + ".world");
+
+    private static string World(string size, string name, string seed)
+    {
+        NewWorld(size, name, seed);
         Play.Frames(1);
-        return File.ReadAllText(Path.Combine(Application.dataPath, "Worlds", name + ".world"));
+        return File.ReadAllText(WorldFile(name));
     }
 
     [Fact]
@@ -145,14 +154,11 @@ public class WorldTests
     [Fact]
     public void CmdEnviarDatosDelMapaHandsTheSettingsToTheWorld()
     {
-        Play.Settings("30", "fromPrefs", "7");
-        Scenes.Boot();
-        SceneManager.LoadScene("Game");
-        GameObject.Find("World").GetComponent<LazyFloodFill>().CmdEnviarDatosDelMapa(12, "handed", 99);
+        LazyFloodFill world = NewWorld("30", "fromPrefs", "7");
+        world.CmdEnviarDatosDelMapa(12, "handed", 99);
         Play.Frames(1);
-        string[] rows = File.ReadAllLines(Path.Combine(Application.dataPath, "Worlds", "handed.world"));
-        Assert.Equal(12, rows.Length);
-        Assert.Equal(99, GameObject.Find("World").GetComponent<LazyFloodFill>().seed);
+        Assert.Equal(12, File.ReadAllLines(WorldFile("handed")).Length);
+        Assert.Equal(99, world.seed);
     }
 
     [Fact]
