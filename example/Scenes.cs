@@ -102,7 +102,7 @@ public static class Scenes
         fill.snowTreeAndRocks = Tiles("snowTreeAndRocks", 8);
         fill.plainTreeAndRocks = Tiles("plainTreeAndRocks", 5);
         fill.driedTreeAndRocks = Tiles("driedTreeAndRocks", 7);
-        // The inspector's value: with the script's default of 1 the whole map stays water.
+        // The inspector's value: the script's default of 1 seeds a cell or two, so the map is one biome or only water.
         Set(fill, "indiceDeProb", 16);
         NetworkServer.Spawn(world, NetworkServer.localConnection);
     }

@@ -104,6 +104,7 @@ public class LazyFloodFill: NetworkBehaviour
             }
         } catch (System.Exception e) {
             Debug.LogError("Error al escribir en el archivo: " + e.Message);
+            throw;
         }
     }
     private string ReadFromFile(string filePath) {
@@ -399,7 +400,7 @@ public class LazyFloodFill: NetworkBehaviour
 
     int FloodFill(int actual, int izq, int der, int arr, int abj){
         
-        bool spread =  Random.Range(0,indiceDeProb) > indiceDeProb/2;
+        bool spread =  Random.Range(0,indiceDeProb) >= indiceDeProb/2;
 
         if(actual==0){
             if( izq!=0 & spread)

@@ -72,7 +72,7 @@ public class PlayerMovementController : NetworkBehaviour
         Vector2 dir = new Vector2(input.x, input.y);
         // A zero input stays zero; diagonals get the same speed as straight moves.
         dir.Normalize(); // Opcional, pero resulta mejor para el movimiento que sea constante
-        dir = dir * vel * Time.deltaTime;
+        dir = dir * vel;
 
 
         // Velocity is overwritten every step, so releasing the keys stops the player at once.

@@ -37,11 +37,7 @@ public class SpawnManager : NetworkBehaviour
     {
         Debug.Log("Rcp");
 
-        // Runs on every client receiving the RPC and compounds each call: 0.5 becomes 0.005, so
-        // the inspector value is treated as a percentage.
-        spawnProbability *= 0.01f;
-
-        if (prefabsToSpawn != null && tilemaps != null)
+        if (isServer && prefabsToSpawn != null && tilemaps != null)
         {
             foreach (Tilemap tilemap in tilemaps)
             {

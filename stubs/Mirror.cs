@@ -31,6 +31,8 @@ namespace Mirror
     {
         public bool isOwned { get; internal set; }
         public bool isLocalPlayer { get; internal set; }
+        // In host mode every object is on the host, so it is on the server while the server is active.
+        public bool isServer => NetworkServer.active;
         public virtual void OnStartClient() { }
         public virtual void OnStartAuthority() { }
     }

@@ -310,8 +310,16 @@ namespace UnityEngine
 
     public static class Physics2D
     {
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) => SceneManager.roots.ToArray()
-            .SelectMany(g => g.GetComponentsInChildren<Collider2D>(false)).Where(c => c.Overlaps(point, radius)).ToArray();
+        private static int frame = -1;
+        private static Collider2D[] colliders;
+
+        // The scene's colliders are gathered once a frame, as a physics step does.
+        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius)
+        {
+            if (frame != Time.frameCount) colliders = SceneManager.roots.ToArray().SelectMany(g => g.GetComponentsInChildren<Collider2D>(false)).ToArray();
+            frame = Time.frameCount;
+            return colliders.Where(c => c.Overlaps(point, radius)).ToArray();
+        }
     }
 
     public class Animator : Behaviour

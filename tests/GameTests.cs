@@ -162,14 +162,25 @@ public class WorldTests
     }
 
     [Fact]
-    public void CreaturesStandOnlyAtTheCentresOfFilledCells()
+    public void TheScriptsDefaultIndexSpreadsTheSeedCells()
+    {
+        LazyFloodFill world = NewWorld("30", "spread", "7");
+        Scenes.Set(world, "indiceDeProb", 1);
+        Play.Frames(1);
+        Assert.True(File.ReadAllText(WorldFile("spread")).Split('\n', ',').Count(cell => cell != "0") > 30 * 30 / 2);
+    }
+
+    [Fact]
+    public void OnlyTheServerSpawnsCreaturesOnAboutHalfTheFilledCellsAtTheirCentres()
     {
         Play.Hosted();
         SceneManager.LoadScene("Game");
         Play.Frames(1);
         Tilemap[] maps = Scenes.Biomes.Select(name => GameObject.Find(name).GetComponent<Tilemap>()).ToArray();
+        int Filled() => Scenes.Biomes.Select(name => GameObject.Find(name).GetComponent<Tilemap>())
+            .Sum(map => map.GetTilesBlock(map.cellBounds).Count(tile => tile != null));
         RhinoBeetle[] beetles = Scenes.Beetles();
-        Assert.NotEmpty(beetles);
+        Assert.InRange(beetles.Length, Filled() * 0.4, Filled() * 0.6);
         foreach (RhinoBeetle beetle in beetles)
         {
             Vector3Int cell = maps[0].WorldToCell(beetle.transform.position);
@@ -179,6 +190,12 @@ public class WorldTests
 
         SceneManager.LoadScene("Game");
         GameObject.Find("SpawnManager").GetComponent<SpawnManager>().CmdSpawnObjects();
+        Assert.Empty(Scenes.Beetles());
+
+        // Where the server is not active, as on a client, the spawn call that the drawn world makes spawns nothing.
+        NetworkServer.Shutdown();
+        Play.Frames(1);
+        Assert.NotEqual(0, Filled());
         Assert.Empty(Scenes.Beetles());
     }
 }
@@ -195,8 +212,8 @@ public class PlayerTests
 
         Input.held.Add(KeyCode.RightArrow);
         Play.Frames(20);
-        Assert.True(host.transform.position.x > start.x);
-        Assert.Equal(start.y, host.transform.position.y);
+        // Two units a second, for twenty steps of 0.02 s.
+        Play.Near(start + new Vector3(0.8f, 0, 0), host.transform.position);
         Assert.True(host.GetComponent<NetworkAnimator>().animator.GetBool("IsRunningRight"));
 
         Input.held.Clear();
