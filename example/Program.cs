@@ -87,7 +87,7 @@ void PrintWorld()
     string file = Path.Combine(Application.dataPath, "Worlds", values[1] + ".world");
     Console.WriteLine($"World file {file}, first row: {File.ReadLines(file).First()}");
     foreach (Tilemap map in GameObject.Find("Grid").GetComponentsInChildren<Tilemap>(true))
-        Console.WriteLine($"  {map.name}: {map.GetTilesBlock(map.cellBounds).Count(tile => tile != null)} tiles");
+        Console.WriteLine($"  {map.name}: {Scenes.TileCount(map)} tiles");
     Console.WriteLine($"Creatures spawned: {Scenes.Beetles().Length}");
 }
 

@@ -120,6 +120,9 @@ public static class Scenes
     public static RhinoBeetle[] Beetles() => SceneManager.GetActiveScene().GetRootGameObjects()
         .Select(g => g.GetComponent<RhinoBeetle>()).Where(b => b != null && b.gameObject.activeSelf).ToArray();
 
+    // The tiles a tilemap holds.
+    public static int TileCount(Tilemap map) => map.GetTilesBlock(map.cellBounds).Count(tile => tile != null);
+
     // Blank placeholder tiles, named after their array and index.
     private static TileBase[] Tiles(string name, int count) =>
         Enumerable.Range(0, count).Select(i => (TileBase)new Tile { name = $"{name}[{i}]" }).ToArray();

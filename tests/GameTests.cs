@@ -176,11 +176,12 @@ public class WorldTests
         Play.Hosted();
         SceneManager.LoadScene("Game");
         Play.Frames(1);
-        Tilemap[] maps = Scenes.Biomes.Select(name => GameObject.Find(name).GetComponent<Tilemap>()).ToArray();
-        int Filled() => Scenes.Biomes.Select(name => GameObject.Find(name).GetComponent<Tilemap>())
-            .Sum(map => map.GetTilesBlock(map.cellBounds).Count(tile => tile != null));
+        Tilemap[] Maps() => Scenes.Biomes.Select(name => GameObject.Find(name).GetComponent<Tilemap>()).ToArray();
+        int Filled() => Maps().Sum(Scenes.TileCount);
+        Tilemap[] maps = Maps();
+        int filled = Filled();
         RhinoBeetle[] beetles = Scenes.Beetles();
-        Assert.InRange(beetles.Length, Filled() * 0.4, Filled() * 0.6);
+        Assert.InRange(beetles.Length, filled * 0.4, filled * 0.6);
         foreach (RhinoBeetle beetle in beetles)
         {
             Vector3Int cell = maps[0].WorldToCell(beetle.transform.position);
