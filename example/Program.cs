@@ -18,7 +18,7 @@ Scenes.Boot();
 
 var settings = GameObject.Find("WorldSettings").GetComponent<WorldSettingManager>();
 string[] fields = { "size", "wrldName", "seed" };
-for (int i = 0; i < 3; i++) GameObject.Find(fields[i]).GetComponent<TMP_InputField>().text = values[i];
+for (int i = 0; i < fields.Length; i++) GameObject.Find(fields[i]).GetComponent<TMP_InputField>().text = values[i];
 settings.ObtenerTextoBotonSize();
 settings.ObtenerTextoBotonName();
 settings.ObtenerTextoBotonSeed();
