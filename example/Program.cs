@@ -17,8 +17,7 @@ Application.quitting += () => running = false;
 Scenes.Boot();
 
 var settings = GameObject.Find("WorldSettings").GetComponent<WorldSettingManager>();
-string[] fields = { "size", "wrldName", "seed" };
-for (int i = 0; i < fields.Length; i++) GameObject.Find(fields[i]).GetComponent<TMP_InputField>().text = values[i];
+for (int i = 0; i < Scenes.SettingsFields.Length; i++) GameObject.Find(Scenes.SettingsFields[i]).GetComponent<TMP_InputField>().text = values[i];
 settings.ObtenerTextoBotonSize();
 settings.ObtenerTextoBotonName();
 settings.ObtenerTextoBotonSeed();

@@ -14,6 +14,7 @@ public static class Scenes
 {
     public static readonly string[] Tilemaps = { "SwampMap", "PlainMap", "DesertMap", "DarkPlainsMap", "SnowMap", "WaterMap", "Nature", "NatureNotCollider", "NatureNotColliderUp" };
     public static readonly string[] Biomes = { "PlainMap", "DesertMap", "DarkPlainsMap", "SnowMap", "SwampMap" };
+    public static readonly string[] SettingsFields = { "size", "wrldName", "seed" };
 
     // Starts the program anew, as a launch does, on the Lobby scene.
     public static void Boot()
@@ -49,7 +50,7 @@ public static class Scenes
     public static void BuildLobby()
     {
         WorldSettingManager settings = new GameObject("WorldSettings").AddComponent<WorldSettingManager>();
-        foreach (string field in new[] { "size", "wrldName", "seed" })
+        foreach (string field in SettingsFields)
             Set(settings, field, Child(settings.gameObject, field).AddComponent<TMP_InputField>());
 
         var network = new GameObject("NetworkManager");
